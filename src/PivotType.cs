@@ -1,0 +1,27 @@
+using Grasshopper.Kernel;
+using GH_IO.Serialization;
+using QuickGraph;
+using QuickGraph.Algorithms.Search;
+using Rhino.Geometry;
+using RatsNest;
+using Eto.Drawing;
+using Point = Rhino.Geometry.Point;
+
+namespace RatsNest
+{
+    /// <summary>
+    /// Represents the pivot type for positioning an object
+    /// </summary>
+    public enum PivotType
+    {
+        /// <summary>
+        /// Center pivot (default for components and most elements)
+        /// </summary>
+        Center,
+        
+        /// <summary>
+        /// Top-left pivot (for number sliders and panels)
+        /// </summary>
+        TopLeft
+    }
+}

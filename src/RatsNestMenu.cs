@@ -1,0 +1,21 @@
+using Grasshopper;
+using Grasshopper.GUI;
+using Grasshopper.Kernel;
+using Grasshopper.Kernel.Special;
+
+using Eto.Forms;
+
+namespace RatsNest
+{
+    internal static class RatsNestMenu
+    {
+        public static void ShowPreferencesMenu()
+        {
+            // Load or create default preferences
+            var prefs = Preferences.Load();
+
+            var dlg = new PreferencesDialog(prefs);
+            dlg.ShowModal();
+        }
+    }
+}
