@@ -1,11 +1,8 @@
 using Grasshopper.Kernel;
-using GH_IO.Serialization;
-using QuickGraph;
-using QuickGraph.Algorithms.Search;
-using Rhino.Geometry;
+using QuikGraph;
+using QuikGraph.Algorithms.Search;
 using RatsNest;
 using Eto.Drawing;
-using Point = Rhino.Geometry.Point;
 
 namespace RatsNest
 {

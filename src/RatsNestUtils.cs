@@ -2,8 +2,7 @@ using Grasshopper;
 using Grasshopper.GUI.Canvas;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Special;
-using Grasshopper.Kernel.Types;
-using QuickGraph;
+using QuikGraph;
 using System.Windows.Forms;
 
 namespace RatsNest;
