@@ -261,6 +261,9 @@ namespace RatsNest
         {
             // Create temporary graph with selected nodes only
             var subgraph = CreateSubgraph(nodes);
+            // The copy centres on the bounds captured for this graph.
+            (subgraph.OriginalBoundsLeft, subgraph.OriginalBoundsTop, subgraph.OriginalBoundsRight, subgraph.OriginalBoundsBottom, subgraph.HasOriginalBounds) =
+                (OriginalBoundsLeft, OriginalBoundsTop, OriginalBoundsRight, OriginalBoundsBottom, HasOriginalBounds);
 
             // Original layout logic
             var layers = subgraph.AssignNodesToLayers();

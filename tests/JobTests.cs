@@ -69,6 +69,8 @@ public class JobTests
         host.Click("Organize Selected");
 
         Assert.True(a.Attributes.Bounds.Right < b.Attributes.Bounds.Left);
+        Assert.Equal(centre.X, Centre(Union(a, b)).X, 2);
+        Assert.Equal(centre.Y, Centre(Union(a, b)).Y, 2);
         Assert.Equal(fixedPivots, new[] { slider.Attributes.Pivot, panel.Attributes.Pivot });
 
         a.Attributes.Selected = b.Attributes.Selected = false;
