@@ -19,6 +19,19 @@ public class JobTests
     private static string PreferencesFile => Path.Combine(ConfigFolder, "McNeel", "Rhinoceros", "RatsNest", "preferences.txt");
 
     [Fact]
+    public void LoadingAddsOneRatsNestMenuWithItsFourCommands()
+    {
+        using var host = new Host();
+        var menu = Assert.Single(host.RatsNestMenus());
+        Assert.Equal(new[] { "Scramble", "Organize All", "Organize Selected", "Preferences" },
+            menu.DropDownItems.Cast<System.Windows.Forms.ToolStripItem>().Select(i => i.Text));
+
+        host.Plugin.PriorityLoad();
+        Pump(2500);
+        Assert.Single(host.RatsNestMenus());
+    }
+
+    [Fact]
     public void LibraryInfoNamesRatsNestWithA24PixelIcon()
     {
         var info = new RatsNestInfo();
