@@ -1,6 +1,6 @@
 // The host's part: what Grasshopper does before a user reaches the RatsNest menu. A document with
 // two wired groups in a muddle, the editor window over it, and the plug-in loaded as the host
-// loads it.
+// loads it, with the Eto platform the host supplies.
 using System;
 using System.Drawing;
 using System.Windows.Forms;
@@ -51,6 +51,9 @@ static class Program
         Console.WriteLine($"Loaded {info.Name} {info.AssemblyVersion} by {info.AuthorName} ({info.Id})");
         editor.Icon = Icon.FromHandle(info.Icon.GetHicon());
         new CustomMenuPlugin().PriorityLoad();
+
+        // The host supplies the Eto platform that the Preferences dialog runs on.
+        new Eto.Forms.Application(new Eto.WinForms.WinFormsPlatform());
 
         Application.Run(editor);
     }

@@ -3,6 +3,7 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using Grasshopper.Kernel;
+using Eto.Forms;
 using Grasshopper.Kernel.Special;
 using Xunit;
 using static RatsNest.Tests.Host;
@@ -154,6 +155,38 @@ public class JobTests
         File.WriteAllLines(PreferencesFile, new[] { "HorizontalSpacing=abc", "VerticalSpacing=1=2" });
         loaded = Preferences.Load();
         Assert.Equal((100.0, 80.0), (loaded.HorizontalSpacing, loaded.VerticalSpacing));
+    }
+
+    [Fact]
+    public void PreferencesDialogFollowsItsControlsPreviewsAndSavesOnlyOnOk()
+    {
+        if (Eto.Forms.Application.Instance == null)
+            new Eto.Forms.Application(new Eto.WinForms.WinFormsPlatform());
+        new Preferences().Save();
+        var source = Place(new GH_Component("A", 1, 1), 300, 300);
+        var target = Place(new GH_Component("B", 1, 1), 100, 100);
+        Wire(source, 0, target, 0);
+        using var host = new Host(source, target);
+
+        var dialog = new PreferencesDialog(Preferences.Load());
+        var steppers = dialog.Children.OfType<NumericStepper>().ToArray();
+        var sliders = dialog.Children.OfType<Slider>().ToArray();
+        Assert.Equal(new[] { 100.0, 80.0 }, steppers.Select(s => s.Value));
+        sliders[0].Value = 1500;
+        Assert.Equal(200, steppers[0].Value);
+        dialog.Children.OfType<CheckBox>().Single().Checked = true;
+        steppers[0].Value = 150;
+        Assert.Equal(150, sliders[0].Value);
+        Assert.Equal(150, target.Attributes.Bounds.Left - source.Attributes.Bounds.Right, 2);
+        steppers[1].Value = 42;
+        dialog.PositiveButtons.Single().PerformClick();
+        var saved = Preferences.Load();
+        Assert.Equal((150.0, 42.0), (saved.HorizontalSpacing, saved.VerticalSpacing));
+
+        dialog = new PreferencesDialog(saved);
+        dialog.Children.OfType<NumericStepper>().First().Value = 60;
+        dialog.NegativeButtons.Single().PerformClick();
+        Assert.Equal(150, Preferences.Load().HorizontalSpacing);
     }
 
     private static PointF Centre(RectangleF r) => new PointF(r.X + r.Width / 2, r.Y + r.Height / 2);
