@@ -27,7 +27,6 @@ namespace Eto.WinForms
         }
 
         internal static swf.Control Native(Control control) => (swf.Control)control?.ControlObject;
-        internal static swf.Padding Native(Padding p) => new swf.Padding(p.Left, p.Top, p.Right, p.Bottom);
     }
 
     /// <summary>WinForms runs the message loop; this only answers what Eto asks of an application.</summary>
@@ -118,7 +117,11 @@ namespace Eto.WinForms
         public bool RecurseToChildren => true;
         public Size ClientSize { get => new Size(Control.ClientSize.Width, Control.ClientSize.Height); set => Control.ClientSize = new System.Drawing.Size(value.Width, value.Height); }
         public Size MinimumSize { get; set; }
-        public Padding Padding { get; set; }
+        public Padding Padding
+        {
+            get => new Padding(Control.Padding.Left, Control.Padding.Top, Control.Padding.Right, Control.Padding.Bottom);
+            set => Control.Padding = new swf.Padding(value.Left, value.Top, value.Right, value.Bottom);
+        }
 
         private Control _content;
 
@@ -149,7 +152,6 @@ namespace Eto.WinForms
         private bool[] _columnScale = new bool[0], _rowScale = new bool[0];
 
         public Size Spacing { get; set; }
-        public new Padding Padding { get => base.Padding; set => Control.Padding = WinFormsPlatform.Native(base.Padding = value); }
 
         public void CreateControl(int columns, int rows)
         {
