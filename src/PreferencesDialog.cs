@@ -22,7 +22,7 @@ namespace RatsNest
 
             horizontalSpacingSlider = new Slider
             {
-                MinValue = 5,
+                MinValue = 20,
                 MaxValue = 2000,
                 Value = (int)preferences.HorizontalSpacing
             };
@@ -32,7 +32,7 @@ namespace RatsNest
             // stepper writes that value back to the slider.
             horizontalSpacingField = new NumericStepper
             {
-                MinValue = 5,
+                MinValue = 20,
                 MaxValue = 200,
                 Value = preferences.HorizontalSpacing,
                 DecimalPlaces = 0
@@ -40,14 +40,14 @@ namespace RatsNest
 
             verticalSpacingSlider = new Slider
             {
-                MinValue = 0,
+                MinValue = 20,
                 MaxValue = 100,
                 Value = (int)preferences.VerticalSpacing
             };
 
             verticalSpacingField = new NumericStepper
             {
-                MinValue = 0,
+                MinValue = 20,
                 MaxValue = 100,
                 Value = preferences.VerticalSpacing,
                 DecimalPlaces = 0
