@@ -295,10 +295,10 @@ namespace RatsNest
                 subgraph.AssignFinalPositions(layers, horizontalSpacing, verticalSpacing);
 
                 // Take original net effect and center it on original nets location
-                CenterSubgraphOnOriginalLocation(subgraph, originalCenter.Item1, originalCenter.Item2);
+                CenterSubgraphOnOriginalLocation(subgraph, originalCenter.centerX, originalCenter.centerY);
 
 
-                subgraphResults.Add((subgraph, originalCenter.Item1, originalCenter.Item2));
+                subgraphResults.Add((subgraph, originalCenter.centerX, originalCenter.centerY));
             }
 
             // Resolve overlaps between subgraphs
