@@ -50,9 +50,9 @@ namespace RatsNest
             {
                 foreach (var obj in doc.Objects)
                 {
-                    if (obj is GH_Component)
+                    if (obj is GH_Component component)
                     {
-                        allComponents.Add((GH_Component)obj);
+                        allComponents.Add(component);
                     }
                 }
             }
@@ -151,9 +151,8 @@ namespace RatsNest
                     for (int inputIndex = 0; inputIndex < comp.Params.Input.Count; inputIndex++)
                     {
                         var inputParam = comp.Params.Input[inputIndex];
-                        foreach (var sourceParam in inputParam.Sources)
+                        foreach (var srcParam in inputParam.Sources)
                         {
-                            var srcParam = sourceParam as IGH_Param;
                             if (srcParam != null)
                             {
                                 // Wires attach to parameters, which may be nested inside a
@@ -178,9 +177,8 @@ namespace RatsNest
                 }
                 else if (docObj is IGH_Param param)
                 {
-                    foreach (var sourceParam in param.Sources)
+                    foreach (var srcParam in param.Sources)
                     {
-                        var srcParam = sourceParam as IGH_Param;
                         if (srcParam != null)
                         {
                             var sourceDocObject = srcParam.Attributes?.GetTopLevel?.DocObject as GH_DocumentObject;
