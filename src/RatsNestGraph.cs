@@ -82,7 +82,7 @@ namespace RatsNest
             {
                 return component.Params.Output.Count;
             }
-            else if (node.DocObject is IGH_Param param)
+            else if (node.DocObject is IGH_Param)
             {
                 // Parameters are treated as having a single output.
                 return 1;
@@ -98,7 +98,7 @@ namespace RatsNest
             {
                 return component.Params.Input.Count;
             }
-            else if (node.DocObject is IGH_Param param)
+            else if (node.DocObject is IGH_Param)
             {
                 // Parameters are treated as having a single input.
                 return 1;
