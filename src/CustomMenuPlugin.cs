@@ -122,6 +122,6 @@ public class CustomMenuPlugin : GH_AssemblyPriority
 
     private void OnPreferences(object sender, EventArgs e)
     {
-        RatsNestMenu.ShowPreferencesMenu();
+        RatsNestMenu.ShowPreferencesDialog();
     }
 }

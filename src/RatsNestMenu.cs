@@ -9,7 +9,7 @@ namespace RatsNest
 {
     internal static class RatsNestMenu
     {
-        public static void ShowPreferencesMenu()
+        public static void ShowPreferencesDialog()
         {
             // Load or create default preferences
             var prefs = Preferences.Load();
