@@ -1,9 +1,3 @@
-using Grasshopper.Kernel;
-using QuikGraph;
-using QuikGraph.Algorithms.Search;
-using RatsNest;
-using Eto.Drawing;
-
 namespace RatsNest
 {
     /// <summary>

@@ -3,7 +3,6 @@ namespace RatsNest;
 using System;
 using System.Globalization;
 using System.IO;
-using System.Linq;
 
 /// <summary>
 /// Represents the preferences for ratsnest layout

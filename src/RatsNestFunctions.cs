@@ -1,10 +1,8 @@
 namespace RatsNest;
 
 using Grasshopper;
-using Grasshopper.Kernel;
 using System;
 using System.Linq;
-using System.Windows.Forms;
 
 /// <summary>
 /// Helper functions for RatsNest operations that call the existing code

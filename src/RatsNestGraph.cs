@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using QuikGraph;
 using Grasshopper.Kernel;
-using Grasshopper.Kernel.Special;
-using Grasshopper;
 
 namespace RatsNest
 {

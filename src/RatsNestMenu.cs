@@ -1,10 +1,3 @@
-using Grasshopper;
-using Grasshopper.GUI;
-using Grasshopper.Kernel;
-using Grasshopper.Kernel.Special;
-
-using Eto.Forms;
-
 namespace RatsNest
 {
     internal static class RatsNestMenu

@@ -1,7 +1,6 @@
 using Grasshopper;
 using Grasshopper.Kernel;
 using QuikGraph;
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;

@@ -1,9 +1,4 @@
-using Grasshopper;
-using Grasshopper.GUI.Canvas;
 using Grasshopper.Kernel;
-using Grasshopper.Kernel.Special;
-using QuikGraph;
-using System.Windows.Forms;
 
 namespace RatsNest;
 
