@@ -5,7 +5,7 @@ using System;
 using System.Linq;
 
 /// <summary>
-/// Helper functions for RatsNest operations that call the existing code
+/// Helper functions for RatsNest operations
 /// </summary>
 internal static class RatsNestFunctions
 {

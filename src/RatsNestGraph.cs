@@ -240,7 +240,7 @@ namespace RatsNest
             // several groups are each centred on their own centre and then pushed apart.
             if (subgraphs.Count == 1)
             {
-                // Single graph - use original logic
+                // Single graph
                 ProcessSingleGraph(subgraphs[0], horizontalSpacing, verticalSpacing);
             }
             else
@@ -262,7 +262,7 @@ namespace RatsNest
             (subgraph.OriginalBoundsLeft, subgraph.OriginalBoundsTop, subgraph.OriginalBoundsRight, subgraph.OriginalBoundsBottom, subgraph.HasOriginalBounds) =
                 (OriginalBoundsLeft, OriginalBoundsTop, OriginalBoundsRight, OriginalBoundsBottom, HasOriginalBounds);
 
-            // Original layout logic
+            // Apply layout
             var layers = subgraph.AssignNodesToLayers();
             subgraph.OrderNodesWithinLayers(layers);
             subgraph.AssignFinalPositions(layers, horizontalSpacing, verticalSpacing);
